@@ -1,0 +1,21 @@
+using System.Net;
+
+namespace TelraVex.Helpers
+{
+    public class InternetHelper
+    {
+        public static bool CheckForInternetConnection()
+        {
+            try
+            {
+                using (var client = new WebClient())
+                using (client.OpenRead("http://google.com/generate_204"))
+                    return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+    }
+}

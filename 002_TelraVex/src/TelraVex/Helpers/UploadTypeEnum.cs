@@ -1,0 +1,8 @@
+namespace TelraVex
+{
+    public enum HierarchyTypeEnum
+    {
+        Manager,
+        Company
+    }
+}
