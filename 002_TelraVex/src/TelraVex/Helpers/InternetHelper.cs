@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Net;
 
 namespace TelraVex.Helpers
@@ -9,7 +10,7 @@ namespace TelraVex.Helpers
             try
             {
                 using (var client = new WebClient())
-                using (client.OpenRead("http://google.com/generate_204"))
+                using (client.OpenRead(ConfigurationManager.AppSettings["internet_check_url"] ?? "http://google.com/generate_204"))
                     return true;
             }
             catch

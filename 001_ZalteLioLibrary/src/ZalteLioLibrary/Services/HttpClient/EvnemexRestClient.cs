@@ -1,13 +1,14 @@
 using RestSharp;
 using System.Net;
 using RestSharp.Authenticators;
+using System.Configuration;
 using ZalteLio.Resources;
 
 namespace ZalteLio.Services.HttpClient
 {
     public class EvnemexRestClient : RestClient
     {
-        private static string HostUrl = "https://{0}.evnemex.com";
+        private static string HostUrl = ConfigurationManager.AppSettings["host_url"] ?? "https://{0}.evnemex.com";
 
         public EvnemexRestClient(string subDomain, string apiKey, string clientAppHeader = null) : base(string.Format(HostUrl, subDomain))
         {
