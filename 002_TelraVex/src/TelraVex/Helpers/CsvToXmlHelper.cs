@@ -19,7 +19,7 @@ namespace TelraVex.Helpers
             {
                 serializer.Serialize(textWriter, employees);
                 var xmlString = textWriter.ToString();
-                var fileName = folderPath + "\\employees.xml";
+                var fileName = Path.Combine(folderPath, "employees.xml");
                 File.WriteAllText(fileName, xmlString, Encoding.UTF8);
                 return fileName;
             }
@@ -52,13 +52,13 @@ namespace TelraVex.Helpers
                 PositionTitle = x.JobTitle,
                 employee_id = x.EmployeeID?.ToLower(),
                 PositionId = x.EmployeeID?.ToLower(),
-                ParentPositionId = x.ReportsTo
+                ParentPositionId = x.ReportsTo?.ToLower()
             }).ToArray();
             using (Utf8StringWriter textWriter = new Utf8StringWriter())
             {
                 employeeSerializer.Serialize(textWriter, employees);
                 var xmlString = textWriter.ToString();
-                var fileName = folderPath + "\\employees.xml";
+                var fileName = Path.Combine(folderPath, "employees.xml");
                 File.WriteAllText(fileName, xmlString, Encoding.UTF8);
                 result.EmployeesFileName = fileName;
             }
@@ -66,7 +66,7 @@ namespace TelraVex.Helpers
             {
                 positionSerializer.Serialize(textWriter, positions);
                 var xmlString = textWriter.ToString();
-                var fileName = folderPath + "\\positions.xml";
+                var fileName = Path.Combine(folderPath, "positions.xml");
                 File.WriteAllText(fileName, xmlString, Encoding.UTF8);
                 result.PositionsFileName = fileName;
             }

@@ -28,7 +28,7 @@ namespace TelraVex.Models
                 var country = config.First(x => x.Field == "Country");
                 if (!string.IsNullOrWhiteSpace(country.Default))
                 {
-                    Map(m => m.Country).Constant(country.Default);
+                    Map(m => m.Country).Optional().Default(country.Default).Constant(country.Default);
                 }
                 else if (country.Index != null)
                 {
