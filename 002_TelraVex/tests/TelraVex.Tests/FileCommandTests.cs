@@ -50,6 +50,7 @@ namespace TelraVex.Tests
             Assert.Equal("Success", Command("validate", CompanyCsv, Company));
 
             Assert.Contains($"<email>ada.{_id}@example.com</email>", Beside("employees.xml"));
+            Assert.Contains("<country>GB</country>\n    <job_title>Engineer</job_title>", Beside("employees.xml"));
             Assert.Contains("<root>\n    <position_title>CTO</position_title>\n    <position_id>e100</position_id>\n    <employee_id>e100</employee_id>\n  </root>", Beside("positions.xml"));
             Assert.Contains("<parent_position_id>e100</parent_position_id>", Beside("positions.xml"));
         }

@@ -61,7 +61,7 @@ namespace TelraVex.Models
             EmployeeId = companyCsvModel.EmployeeID?.ToLower();
             StartDate = companyCsvModel.StartDate;
             EmployeeType = GetEmployeeType(companyCsvModel.IsContractor);
-
+            JobTitle = companyCsvModel.JobTitle;
         }
 
         private string GetEmployeeType(string isContractor)
