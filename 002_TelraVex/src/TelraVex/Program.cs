@@ -95,7 +95,7 @@ namespace TelraVex
                         {
                             if (args.Length < 2)
                             {
-                                Console.WriteLine("This command requires you to specify a file, please try again.");
+                                Console.WriteLine(ErrorMessageConst.CommandFileRequired);
 
                                 return -1;
                             }
@@ -123,7 +123,7 @@ namespace TelraVex
                         {
                             if (args.Length < 2)
                             {
-                                Console.WriteLine("This command requires you to specify a file, please try again.");
+                                Console.WriteLine(ErrorMessageConst.CommandFileRequired);
 
                                 return -1;
                             }
@@ -149,7 +149,7 @@ namespace TelraVex
                         }
                     default:
                         {
-                            Console.WriteLine("Unknown command.please use one of the following supported commands ‘test-connection’, ‘test-email’, ‘validate’, ‘upload’ or ‘about’.");
+                            Console.WriteLine(ErrorMessageConst.UnknownCommand);
                             break;
                         }
                 }
@@ -161,7 +161,7 @@ namespace TelraVex
             }
             catch (Exception)
             {
-                Console.WriteLine("Unknown command.please use one of the following supported commands ‘test-connection’, ‘test-email’, ‘validate’, ‘upload’ or ‘about’.");
+                Console.WriteLine(ErrorMessageConst.UnknownCommand);
             }
             return 0;
         }
@@ -220,7 +220,7 @@ namespace TelraVex
             try
             {
                 if (!CsvCheck(fileName))
-                    throw new Exception("A CSV file should have the same number of columns on every row, please check your file and try again.");
+                    throw new Exception(ErrorMessageConst.ErrorCsvNumberColumns);
 
                 using (var reader = new StreamReader(fileName))
                 {
@@ -276,15 +276,15 @@ namespace TelraVex
             }
             catch (CsvHelper.MissingFieldException)
             {
-                Console.WriteLine("There are errors in your file, an error file has been generated.");
-                ExceptionToErrorFile("Please check all fields in the config are mapped to a valid column (index) in your file or have a default value defined in your config file.", folderPath);
+                Console.WriteLine(ErrorMessageConst.ErrorFileGenerated);
+                ExceptionToErrorFile(ErrorMessageConst.CheckFieldsError, folderPath);
 
                 //send failure email
                 SendUploadEmail(evnemexAppSettings, fileName, false);
             }
             catch (Exception ex)
             {
-                Console.WriteLine("There are errors in your file, an error file has been generated.");
+                Console.WriteLine(ErrorMessageConst.ErrorFileGenerated);
                 EventViewerHelper.WriteError($"The file/s were not uploaded. \nThere are errors in your file, an error file has been generated.");
 
                 ExceptionToErrorFile(ex.Message, folderPath);
@@ -305,7 +305,7 @@ namespace TelraVex
             try
             {
                 if (!CsvCheck(fileName))
-                    throw new Exception("A CSV file should have the same number of columns on every row, please check your file and try again.");
+                    throw new Exception(ErrorMessageConst.ErrorCsvNumberColumns);
 
                 using (var reader = new StreamReader(fileName))
                 {
@@ -353,13 +353,13 @@ namespace TelraVex
             }
             catch (CsvHelper.MissingFieldException)
             {
-                Console.WriteLine("There are errors in your file, an error file has been generated.");
+                Console.WriteLine(ErrorMessageConst.ErrorFileGenerated);
 
-                ExceptionToErrorFile("Please check all fields in the config are mapped to a valid column (index) in your file or have a default value defined in your config file.", folderPath);
+                ExceptionToErrorFile(ErrorMessageConst.CheckFieldsError, folderPath);
             }
             catch (Exception ex)
             {
-                Console.WriteLine("There are errors in your file, an error file has been generated.");
+                Console.WriteLine(ErrorMessageConst.ErrorFileGenerated);
                 ExceptionToErrorFile(ex.Message, folderPath);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using TelraVex.Helpers;
 
 namespace TelraVex.Models
 {
@@ -79,7 +80,7 @@ namespace TelraVex.Models
                 case "N":
                     return "employee";
                 default:
-                    throw new Exception("The value for ‘Is Contractor?’ is invalid. If the employee is a contractor it should be ‘1', ‘true’, ‘yes’ or 'y'. If the employee is not a contractor it should be ‘0', ‘false’, ‘no’ or 'n'.");
+                    throw new Exception(ErrorMessageConst.IsContractorError);
             }
         }
 
@@ -98,7 +99,7 @@ namespace TelraVex.Models
                 case "N":
                     return "0";
                 default:
-                    throw new Exception("The value for ‘Is Manager?’ is invalid. If the employee is a manager it should be ‘1', ‘true’, ‘yes’ or 'y'. If the employee is not a manager it should be ‘0', ‘false’, ‘no’ or 'n'.");
+                    throw new Exception(ErrorMessageConst.IsManagerError);
             }
         }
 

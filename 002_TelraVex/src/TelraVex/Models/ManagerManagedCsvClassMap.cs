@@ -55,7 +55,7 @@ namespace TelraVex.Models
             }
             catch (Exception)
             {
-                throw new Exception("Please check all fields in the config are mapped to a valid column (index) in your file or have a default value defined in your config file.");
+                throw new Exception(ErrorMessageConst.CheckFieldsError);
             }
         }
     }
