@@ -168,8 +168,8 @@ namespace ZalteLio.Services
         /// <returns></returns>
         public EvnemexResult ValidateEmployeeFileSchema(string filePath)
         {
-            const string at = "/admin/api/v2/hrdatasync/employees.xsd";
-            return ValidateFileSchema(filePath, at);
+            const string xsdRessource = "/admin/api/v2/hrdatasync/employees.xsd";
+            return ValidateFileSchema(filePath, xsdRessource);
         }
 
         /// <summary>
@@ -179,8 +179,8 @@ namespace ZalteLio.Services
         /// <returns></returns>
         public EvnemexResult ValidatePositionFileSchema(string filePath)
         {
-            const string at = "/admin/api/v2/hrdatasync/positions.xsd";
-            return ValidateFileSchema(filePath, at);
+            const string xsdRessource = "/admin/api/v2/hrdatasync/positions.xsd";
+            return ValidateFileSchema(filePath, xsdRessource);
         }
 
         /// <summary>
@@ -196,15 +196,15 @@ namespace ZalteLio.Services
             var response = restClient.Execute(request);
 
             var xsdRules = response?.Content;
-            var validatingRules = new EvnemexResult();
+            var result = new EvnemexResult();
             if (response != null)
             {
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     if (string.IsNullOrEmpty(xsdRules))
                     {
-                        validatingRules.Error = EvnemexResource.ParsingError;
-                        validatingRules.ErrorCode = 0;
+                        result.Error = EvnemexResource.ParsingError;
+                        result.ErrorCode = 0;
                     }
                     else
                     {
@@ -225,32 +225,32 @@ namespace ZalteLio.Services
                         try
                         {
                             XmlHelper.ValidateAgainstSchema(xmlContent, validatingSchemas);
-                            validatingRules.Success = true;
+                            result.Success = true;
                         }
                         catch (Exception ex)
                         {
-                            validatingRules.Success = false;
-                            validatingRules.Error = ex.Message;
-                            validatingRules.Message = null;
-                            validatingRules.ErrorCode = 0;
+                            result.Success = false;
+                            result.Error = ex.Message;
+                            result.Message = null;
+                            result.ErrorCode = 0;
                         }
 
-                        return validatingRules;
+                        return result;
                     }
                 }
                 else
                 {
-                    validatingRules.Error = response.Content;
+                    result.Error = response.Content;
                 }
-                validatingRules.ErrorCode = response.StatusCode.GetHashCode();
+                result.ErrorCode = response.StatusCode.GetHashCode();
             }
             else
             {
-                validatingRules = new EvnemexResult { Error = EvnemexResource.UnreachableServer, ErrorCode = 0 };
+                result = new EvnemexResult { Error = EvnemexResource.UnreachableServer, ErrorCode = 0 };
             }
 
 
-            return validatingRules;
+            return result;
         }
 
 

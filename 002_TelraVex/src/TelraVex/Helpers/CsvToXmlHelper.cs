@@ -44,13 +44,13 @@ namespace TelraVex.Helpers
             positions.Root = new PositionXmlModel
             {
                 PositionTitle = root.JobTitle,
-                employee_id = root.EmployeeID?.ToLower(),
+                EmployeeId = root.EmployeeID?.ToLower(),
                 PositionId = root.EmployeeID?.ToLower()
             };
             positions.Positions = records.Where(x => !string.IsNullOrWhiteSpace(x.ReportsTo)).Select(x => new PositionXmlModel
             {
                 PositionTitle = x.JobTitle,
-                employee_id = x.EmployeeID?.ToLower(),
+                EmployeeId = x.EmployeeID?.ToLower(),
                 PositionId = x.EmployeeID?.ToLower(),
                 ParentPositionId = x.ReportsTo?.ToLower()
             }).ToArray();

@@ -25,7 +25,7 @@ namespace TelraVex.Models
         public string ParentPositionId { get; set; }
 
         [XmlElement(ElementName = "employee_id")]
-        public string employee_id { get; set; }
+        public string EmployeeId { get; set; }
 
         public bool ShouldSerializeParentPositionId()
         {
