@@ -401,9 +401,7 @@ namespace TelraVex
             //write file
             var exceptionFile = Path.Combine(folderPath ?? string.Empty, $"error_{DateTime.Now.ToString("ddMMyyyyHHmmss")}.txt");
 
-            StringBuilder sb = new StringBuilder(message);
-
-            File.WriteAllText(exceptionFile, sb.ToString(), System.Text.Encoding.UTF8);
+            File.WriteAllText(exceptionFile, message, System.Text.Encoding.UTF8);
         }
     }
 }

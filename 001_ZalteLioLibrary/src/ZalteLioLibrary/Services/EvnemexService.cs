@@ -107,7 +107,6 @@ namespace ZalteLio.Services
 
             try
             {
-                var info = new FileInfo(employeeFeed.FilePath);
                 request.AddFile("file", File.ReadAllBytes(employeeFeed.FilePath), Path.GetFileName(employeeFeed.FilePath), "application/octet-stream");
             }
             catch (Exception)
@@ -209,7 +208,6 @@ namespace ZalteLio.Services
                     else
                     {
                         var reader = XmlReader.Create(new StringReader(xsdRules));
-                        var schemaDoc = new XmlDocument();
                         var validatingSchemas = new XmlSchemaSet();
                         validatingSchemas.Add(null, reader);
 
@@ -274,7 +272,6 @@ namespace ZalteLio.Services
 
             try
             {
-                var info = new FileInfo(positionFeed.FilePath);
                 request.AddFile("file", File.ReadAllBytes(positionFeed.FilePath), Path.GetFileName(positionFeed.FilePath), "application/octet-stream");
             }
             catch (Exception)
